@@ -82,9 +82,9 @@ internal sealed class GoGetSslCertificateOperations
                 GoGetSslCertificates.Read(certificate, order.ChainPem));
         }
 
-        // Only orders still being validated or worked on are not yet issued; every other status is
-        // answered as already issued.
-        var pending = status is CertificateStatus.AwaitingValidation or CertificateStatus.InProgress;
+        // Only orders still awaiting issue are not yet issued; every other status is answered as
+        // already issued.
+        var pending = status is CertificateStatus.Pending;
 
         return ValueResult<IssuedCertificate, PanelRefusalReason>.Refused(
             pending ? PanelRefusalReason.CertificateNotIssued : PanelRefusalReason.CertificateAlreadyIssued);
@@ -232,11 +232,11 @@ internal sealed class GoGetSslCertificateOperations
             case CertificateStatus.Cancelled or CertificateStatus.Rejected:
                 return PanelActionResult.AlreadyDone();
 
-            case CertificateStatus.Issued or CertificateStatus.Reissued or CertificateStatus.Expired:
+            case CertificateStatus.Issued or CertificateStatus.Reissuing or CertificateStatus.Expired:
                 // A certificate that has been issued is not withdrawn here.
                 return PanelActionResult.Refused(PanelRefusalReason.CertificateAlreadyIssued);
 
-            case CertificateStatus.AwaitingValidation or CertificateStatus.InProgress:
+            case CertificateStatus.Pending:
                 var serverId = context.Server.ServerId;
                 // The placement is keyed by server and order, so the same order id under another
                 // server is tracked apart. While the mark stands, every further call answers

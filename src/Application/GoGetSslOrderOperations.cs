@@ -204,12 +204,12 @@ internal sealed class GoGetSslOrderOperations
     {
         var form = new GoGetSslOrderForm(
             ProductId: order.ProductId,
-            ValidationPeriod: order.TermMonths,
-            Csr: order.CsrPem,
-            Dcv: GoGetSslDcvMethods.ToWire(order.Dcv.Method),
+            PeriodMonths: order.TermMonths,
+            CsrPem: order.CsrPem,
+            DcvMethod: GoGetSslDcvMethods.ToWire(order.Dcv.Method),
             ApproverEmail: GoGetSslOrderRules.PrimaryApprover(order.CommonName, order.Dcv),
-            Domains: order.Sans,
-            ApproverEmails: GoGetSslOrderRules.AdditionalApprovers(order.Sans, order.Dcv),
+            AdditionalNames: order.Sans,
+            AdditionalApproverEmails: GoGetSslOrderRules.AdditionalApprovers(order.Sans, order.Dcv),
             Contact: contact,
             Organization: order.Organization);
 

@@ -14,7 +14,7 @@ internal sealed record GoGetSslCall(
     string Operation,
     string Path,
     IReadOnlyList<KeyValuePair<string, string>> Query,
-    IReadOnlyList<KeyValuePair<string, string>>? Form)
+    IReadOnlyList<KeyValuePair<string, string>>? Form = null)
 {
     /// <summary>Names only the operation, so the query data never show up in text.</summary>
     public override string ToString()

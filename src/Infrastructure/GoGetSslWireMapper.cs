@@ -241,7 +241,7 @@ internal static class GoGetSslWireMapper
         {
             CertificateDcvMethod.Http =>
                 step with { HttpUrl = Member(answer, LinkMember), HttpContent = Member(answer, ContentMember) },
-            CertificateDcvMethod.DnsCname when GoGetSslCnameRecord.TryParse(Member(answer, RecordMember)) is { } record =>
+            CertificateDcvMethod.Dns when GoGetSslCnameRecord.TryParse(Member(answer, RecordMember)) is { } record =>
                 step with { CnameHost = record.Host, CnameTarget = record.Target },
             CertificateDcvMethod.Email when answer.ValueKind == JsonValueKind.String =>
                 step with { ApproverEmail = answer.GetString() },

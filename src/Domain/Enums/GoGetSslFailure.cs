@@ -24,5 +24,8 @@ public enum GoGetSslFailure
     NotReissuable = 6,
 
     /// <summary>The API refused the call for no reason the module knows yet.</summary>
-    Other = 7
+    Other = 7,
+
+    /// <summary>The reseller account is not active.</summary>
+    AccountInactive = 8
 }
