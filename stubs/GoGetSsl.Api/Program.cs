@@ -146,7 +146,7 @@ IResult Place(IFormCollection form)
     lock (gate)
     {
         balance -= decimal.Parse(price.ToString(), System.Globalization.CultureInfo.InvariantCulture);
-        var order = new Order(++nextId, product["id"]!.ToString(), months, csr, commonName, method, names, approvers);
+        var order = new Order(++nextId, months, csr, commonName, method, names, approvers);
         orders[order.Id] = order;
         return Results.Json(new { order_id = order.Id, success = true });
     }
@@ -195,7 +195,6 @@ object Status(Order order)
     {
         order_id = order.Id,
         status = order.Status,
-        product_id = order.ProductId,
         domain = order.CommonName,
         csr_code = order.Csr,
         dcv_method = order.DcvMethod,
@@ -231,11 +230,10 @@ Dictionary<string, object> Instructions(Order order, string name)
 }
 
 /// <summary>One order as the stand-in keeps it.</summary>
-sealed class Order(long id, string productId, int months, string csr, string commonName, string dcvMethod,
+sealed class Order(long id, int months, string csr, string commonName, string dcvMethod,
     List<string> names, Dictionary<string, string> approvers)
 {
     public long Id { get; } = id;
-    public string ProductId { get; } = productId;
     public int Months { get; } = months;
     public string Csr { get; set; } = csr;
     public string CommonName { get; set; } = commonName;

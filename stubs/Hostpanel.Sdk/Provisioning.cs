@@ -10,5 +10,5 @@ public sealed record PanelServerConnection(
     string Username,
     string Password);
 
-/// <summary>A customer's service; <paramref name="ProvisioningRef"/> is what the plug-in named it by.</summary>
-public sealed record PanelService(string ServiceReference, string? ProvisioningRef);
+/// <summary>A customer's service, by what the plug-in named it (the order id).</summary>
+public sealed record PanelService(string? ProvisioningRef);

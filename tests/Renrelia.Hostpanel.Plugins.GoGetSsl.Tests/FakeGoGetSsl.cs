@@ -79,7 +79,7 @@ internal static class Given
         new(Server, reference, "72", 12, "shop.example.com", ["www.shop.example.com"], Csr,
             new CertificateDcvChoice(CertificateDcvMethod.Dns), ContactFields, RenewsProvisioningRef: renews);
 
-    public static PanelService Service(string orderId) => new("svc-1", orderId);
+    public static PanelService Service(string orderId) => new(orderId);
 
     /// <summary>An order as the status call answers it.</summary>
     public static string OrderJson(long id, string status, string? crt = null, string csr = "") =>
