@@ -34,7 +34,9 @@ public sealed class GoGetSslPlugin : ICertificatePlugin
         _logger = logger;
         var placements = new GoGetSslPlacementStore(store);
         _certificates = new GoGetSslCertificateOperations(logger, placements);
-        _orders = new GoGetSslOrderOperations(logger, placements);
+        // An order attempt is a login and the order, each sent again once after a refused key, and
+        // each exchange may take a deadline to answer and another to read.
+        _orders = new GoGetSslOrderOperations(logger, placements, time, GoGetSslLimits.Default.Deadline * 8);
     }
 
     public Task<PanelConnectionTestResult> TestConnectionAsync(PanelServerConnection server, CancellationToken ct) =>

@@ -82,9 +82,9 @@ internal sealed class GoGetSslCertificateOperations
                 GoGetSslCertificates.Read(certificate, order.ChainPem));
         }
 
-        // Only orders still awaiting issue are not yet issued; every other status is answered as
-        // already issued.
-        var pending = status is CertificateStatus.Pending;
+        // Only a reissuing order holds a certificate already issued; every other status has none to
+        // deliver and is answered as not issued.
+        var pending = status is not CertificateStatus.Reissuing;
 
         return ValueResult<IssuedCertificate, PanelRefusalReason>.Refused(
             pending ? PanelRefusalReason.CertificateNotIssued : PanelRefusalReason.CertificateAlreadyIssued);

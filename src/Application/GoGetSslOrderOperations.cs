@@ -18,11 +18,16 @@ internal sealed class GoGetSslOrderOperations
 {
     private readonly ILogger _logger;
     private readonly IGoGetSslPlacements _placements;
+    private readonly TimeProvider _time;
+    private readonly TimeSpan _sending;
 
-    public GoGetSslOrderOperations(ILogger logger, IGoGetSslPlacements placements)
+    /// <param name="sending">The longest an attempt can still be sending its order after it reserved.</param>
+    public GoGetSslOrderOperations(ILogger logger, IGoGetSslPlacements placements, TimeProvider time, TimeSpan sending)
     {
         _logger = logger;
         _placements = placements;
+        _time = time;
+        _sending = sending;
     }
 
     public async Task<ValueResult<CertificateOrderState, PanelRefusalReason>> OrderAsync(
@@ -66,7 +71,7 @@ internal sealed class GoGetSslOrderOperations
         {
             // An earlier attempt was reserved but never completed, so it may have reached the
             // reseller. The listing is searched first, and a new order is sent only when recovery
-            // returns null.
+            // returns null, the attempt can no longer be sending, and this retry took it over.
             var recovered = await RecoverAsync(api, existing, ct).ConfigureAwait(false);
             if (recovered is not null)
             {
@@ -75,7 +80,10 @@ internal sealed class GoGetSslOrderOperations
                 return await AnswerAsync(api, recovered, alreadyApplied: true, ct).ConfigureAwait(false);
             }
 
-            placement = existing;
+            placement = existing with { ReservedAt = _time.GetUtcNow() };
+            if (placement.ReservedAt - existing.ReservedAt < _sending
+                || !await _placements.TakeOverAsync(server, order.ServiceReference, existing, placement, ct).ConfigureAwait(false))
+                throw new GoGetSslApiException(GoGetSslApiFailureKind.Unsettled, "another attempt to place this order is running");
         }
         else
         {
@@ -85,7 +93,7 @@ internal sealed class GoGetSslOrderOperations
             if (!listed.IsAccepted(out var page))
                 return Refused(GoGetSslRefusals.ToReason(listed.Refusal));
 
-            placement = GoGetSslPlacement.Reserve(fingerprint, order.CommonName, renewedOrderId, NewestId(page));
+            placement = GoGetSslPlacement.Reserve(fingerprint, order.CommonName, renewedOrderId, NewestId(page), _time.GetUtcNow());
             // A failed reservation means a concurrent attempt holds it. Throwing Unsettled avoids
             // sending a second order.
             if (!await _placements.ReserveAsync(server, order.ServiceReference, placement, ct).ConfigureAwait(false))

@@ -4,21 +4,24 @@ using Renrelia.Hostpanel.Plugins.GoGetSsl.Domain.Enums;
 namespace Renrelia.Hostpanel.Plugins.GoGetSsl.Domain;
 
 /// <summary>The row that guards one order's placement; <paramref name="CsrFingerprint"/> names that order.</summary>
+/// <remarks><paramref name="ReservedAt"/> is when the attempt now sending the order took the row.</remarks>
 public sealed record GoGetSslPlacement(
     GoGetSslPlacementState State,
     string? OrderId,
     string CsrFingerprint,
     string CommonName,
     string? RenewedOrderId,
-    string? Watermark)
+    string? Watermark,
+    DateTimeOffset ReservedAt = default)
 {
     /// <summary>The row opened before the placement request leaves; nothing has answered yet.</summary>
     public static GoGetSslPlacement Reserve(
         string csrFingerprint,
         string commonName,
         string? renewedOrderId,
-        string? watermark) =>
-        new GoGetSslPlacement(GoGetSslPlacementState.Placing, null, csrFingerprint, commonName, renewedOrderId, watermark);
+        string? watermark,
+        DateTimeOffset reservedAt) =>
+        new GoGetSslPlacement(GoGetSslPlacementState.Placing, null, csrFingerprint, commonName, renewedOrderId, watermark, reservedAt);
 
     /// <summary>The row once the remote accepts, bound to the order it named.</summary>
     public GoGetSslPlacement Complete(string orderId) =>

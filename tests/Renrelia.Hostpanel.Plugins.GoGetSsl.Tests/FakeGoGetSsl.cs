@@ -26,12 +26,16 @@ internal sealed class FakeGoGetSsl : HttpMessageHandler
 
     public List<(string Path, string Form)> Calls { get; } = [];
 
+    /// <summary>Runs as each call arrives, before it is answered.</summary>
+    public Action<string>? OnCall { get; set; }
+
     public int CountOf(string path) => Calls.Count(call => call.Path == path);
 
     protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken ct)
     {
         var path = request.RequestUri!.AbsolutePath["/api/".Length..];
         Calls.Add((path, request.Content is null ? "" : WebUtility.UrlDecode(await request.Content.ReadAsStringAsync(ct))));
+        OnCall?.Invoke(path);
         if (Reply is not null && path != "auth") return Reply(request);
 
         var body = path != "auth" && System.Web.HttpUtility.ParseQueryString(request.RequestUri.Query)["auth_key"] != ValidKey

@@ -1,4 +1,6 @@
+using Hostpanel.Sdk.Plugins.Certificates;
 using Hostpanel.Sdk.Plugins.Enums;
+using Hostpanel.Sdk.Plugins.Results;
 using Renrelia.Hostpanel.Plugins.GoGetSsl.Domain;
 using Renrelia.Hostpanel.Plugins.GoGetSsl.Domain.Enums;
 using Renrelia.Hostpanel.Plugins.GoGetSsl.Domain.Exceptions;
@@ -12,10 +14,11 @@ public sealed class OrderPlacementTests
     private readonly FakeGoGetSsl _api = new();
     private readonly MemoryStore _store = new();
 
-    /// <summary>An earlier attempt that reserved its placement and lost the answer.</summary>
-    private async Task<GoGetSslPlugin> AfterALostAnswerAsync(string? watermark, string? renewed = null)
+    /// <summary>An earlier attempt that reserved its placement and lost the answer, an hour ago unless told.</summary>
+    private async Task<GoGetSslPlugin> AfterALostAnswerAsync(string? watermark, string? renewed = null, DateTimeOffset? reservedAt = null)
     {
-        var placement = GoGetSslPlacement.Reserve(GoGetSslCsr.Fingerprint(Given.Csr)!, "shop.example.com", renewed, watermark);
+        var placement = GoGetSslPlacement.Reserve(GoGetSslCsr.Fingerprint(Given.Csr)!, "shop.example.com", renewed, watermark,
+            reservedAt ?? DateTimeOffset.UtcNow.AddHours(-1));
         await new GoGetSslPlacementStore(_store).ReserveAsync(7, "svc-1", placement, default);
         return Given.Plugin(_api, _store);
     }
@@ -47,6 +50,39 @@ public sealed class OrderPlacementTests
 
         Assert.Equal(GoGetSslApiFailureKind.Unsettled, exception.Kind);
         Assert.Equal(0, _api.CountOf("orders/add_ssl_order"));
+    }
+
+    [Fact]
+    public async Task AnAttemptThatMayStillBeSending_IsNotSentAgain()
+    {
+        var plugin = await AfterALostAnswerAsync(watermark: null, reservedAt: DateTimeOffset.UtcNow);
+
+        var exception = await Assert.ThrowsAsync<GoGetSslApiException>(() => plugin.OrderAsync(Given.Order(), default));
+
+        Assert.Equal(GoGetSslApiFailureKind.Unsettled, exception.Kind);
+        Assert.Equal(0, _api.CountOf("orders/add_ssl_order"));
+    }
+
+    [Fact]
+    public async Task TwoRetriesAtOnce_SendOneOrder()
+    {
+        var plugin = await AfterALostAnswerAsync(watermark: null);
+        _api.Answers["orders/add_ssl_order"] = """{"order_id":501}""";
+        _api.Answers["orders/status/501"] = Given.OrderJson(501, "pending");
+        Task<ValueResult<CertificateOrderState, PanelRefusalReason>>? other = null;
+        var listings = 0;
+        _api.OnCall = path =>
+        {
+            // The other retry runs to its end while this one is still reading the listing.
+            if (path != "orders/ssl/all" || Interlocked.Exchange(ref listings, 1) == 1) return;
+            other = Task.Run(() => plugin.OrderAsync(Given.Order(), default));
+            other.Wait();
+        };
+
+        var exception = await Assert.ThrowsAsync<GoGetSslApiException>(() => plugin.OrderAsync(Given.Order(), default));
+
+        Assert.Equal((GoGetSslApiFailureKind.Unsettled, PanelResultKind.Done), (exception.Kind, (await other!).Kind));
+        Assert.Equal(1, _api.CountOf("orders/add_ssl_order"));
     }
 
     [Fact]

@@ -9,6 +9,9 @@ internal interface IGoGetSslPlacements
 
     Task<bool> ReserveAsync(int serverId, string serviceReference, GoGetSslPlacement placement, CancellationToken ct);
 
+    /// <summary>Hands a stale attempt on to one retry only: true when this call took it over.</summary>
+    Task<bool> TakeOverAsync(int serverId, string serviceReference, GoGetSslPlacement stale, GoGetSslPlacement placement, CancellationToken ct);
+
     Task SaveAsync(int serverId, string serviceReference, GoGetSslPlacement placement, CancellationToken ct);
 
     Task RemoveAsync(int serverId, string serviceReference, CancellationToken ct);

@@ -18,6 +18,9 @@ internal sealed class GoGetSslPlacementStore : IGoGetSslPlacements
     // The cancel marker keeps its own prefix, clear of the placements.
     private const string CancelPrefix = "gogetssl.cancel.";
 
+    // A retry's claim on a stale attempt keeps its own prefix too.
+    private const string TakeOverPrefix = "gogetssl.takeover.";
+
     private const string Requested = "requested";
 
     private const string Separator = ".";
@@ -70,6 +73,37 @@ internal sealed class GoGetSslPlacementStore : IGoGetSslPlacements
         }
 
         await _store.SetAsync(key, text, ct);
+        return true;
+    }
+
+    /// <summary>
+    /// Returns true only for the first call that claims the stale attempt, named by its placement
+    /// key and reservation time; that call's placement is then saved over the stale one.
+    /// </summary>
+    public async Task<bool> TakeOverAsync(
+        int serverId,
+        string serviceReference,
+        GoGetSslPlacement stale,
+        GoGetSslPlacement placement,
+        CancellationToken ct)
+    {
+        var key = TakeOverPrefix + PlacementKey(serverId, serviceReference)[PlacementPrefix.Length..] + Separator
+                  + stale.ReservedAt.UtcTicks.ToString(CultureInfo.InvariantCulture);
+
+        if (_store is IPluginStoreAdvanced advanced)
+        {
+            if (!await advanced.SetIfAbsentAsync(key, Requested, PluginStoreLimits.MaxTimeToLive, ct)) return false;
+        }
+        else if (await _store.GetAsync(key, ct) is not null)
+        {
+            return false;
+        }
+        else
+        {
+            await _store.SetAsync(key, Requested, ct);
+        }
+
+        await SaveAsync(serverId, serviceReference, placement, ct);
         return true;
     }
 
