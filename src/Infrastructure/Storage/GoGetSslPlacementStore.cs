@@ -52,29 +52,12 @@ internal sealed class GoGetSslPlacementStore : IGoGetSslPlacements
     /// Returns true only when this call wrote the placement, and false when one already exists
     /// under the key.
     /// </summary>
-    public async Task<bool> ReserveAsync(
+    public Task<bool> ReserveAsync(
         int serverId,
         string serviceReference,
         GoGetSslPlacement placement,
-        CancellationToken ct)
-    {
-        var key = PlacementKey(serverId, serviceReference);
-        var text = JsonSerializer.Serialize(placement, Options);
-
-        // A store that can set atomically does so; otherwise the reservation is a get-then-set.
-        if (_store is IPluginStoreAdvanced advanced)
-        {
-            return await advanced.SetIfAbsentAsync(key, text, PluginStoreLimits.MaxTimeToLive, ct);
-        }
-
-        if (await _store.GetAsync(key, ct) is not null)
-        {
-            return false;
-        }
-
-        await _store.SetAsync(key, text, ct);
-        return true;
-    }
+        CancellationToken ct) =>
+        WriteIfAbsentAsync(PlacementKey(serverId, serviceReference), JsonSerializer.Serialize(placement, Options), ct);
 
     /// <summary>
     /// Returns true only for the first call that claims the stale attempt, named by its placement
@@ -90,18 +73,7 @@ internal sealed class GoGetSslPlacementStore : IGoGetSslPlacements
         var key = TakeOverPrefix + PlacementKey(serverId, serviceReference)[PlacementPrefix.Length..] + Separator
                   + stale.ReservedAt.UtcTicks.ToString(CultureInfo.InvariantCulture);
 
-        if (_store is IPluginStoreAdvanced advanced)
-        {
-            if (!await advanced.SetIfAbsentAsync(key, Requested, PluginStoreLimits.MaxTimeToLive, ct)) return false;
-        }
-        else if (await _store.GetAsync(key, ct) is not null)
-        {
-            return false;
-        }
-        else
-        {
-            await _store.SetAsync(key, Requested, ct);
-        }
+        if (!await WriteIfAbsentAsync(key, Requested, ct)) return false;
 
         await SaveAsync(serverId, serviceReference, placement, ct);
         return true;
@@ -134,6 +106,24 @@ internal sealed class GoGetSslPlacementStore : IGoGetSslPlacements
     /// </summary>
     public Task MarkCancelRequestedAsync(int serverId, string orderId, CancellationToken ct) =>
         WriteAsync(CancelKey(serverId, orderId), Requested, ct);
+
+    // True only when this call wrote the key. A store that can set atomically does so; otherwise
+    // the write is a get-then-set.
+    private async Task<bool> WriteIfAbsentAsync(string key, string value, CancellationToken ct)
+    {
+        if (_store is IPluginStoreAdvanced advanced)
+        {
+            return await advanced.SetIfAbsentAsync(key, value, PluginStoreLimits.MaxTimeToLive, ct);
+        }
+
+        if (await _store.GetAsync(key, ct) is not null)
+        {
+            return false;
+        }
+
+        await _store.SetAsync(key, value, ct);
+        return true;
+    }
 
     // Writes with the longest time to live the store allows, where the store supports one.
     private Task WriteAsync(string key, string value, CancellationToken ct) =>
