@@ -38,7 +38,7 @@ internal sealed class GoGetSslApiClient : IGoGetSslApi
     {
         // The account balance tells the currency in which the products are priced.
         var account = await SendAsync<GoGetSslBalanceWire>(
-            key => Get("read balance", "account/balance", key), ct);
+            key => Get(GoGetSslOperations.ReadBalance, GoGetSslPaths.Balance, key), ct);
         // The balance is read first because its currency prices the products. If that read is
         // refused, the product list is never requested.
         if (!account.IsAccepted(out var balance))
@@ -47,7 +47,7 @@ internal sealed class GoGetSslApiClient : IGoGetSslApi
         }
 
         var list = await SendAsync<GoGetSslProductsWire>(
-            key => Get("list products", "products/ssl", key), ct);
+            key => Get(GoGetSslOperations.ListProducts, GoGetSslPaths.SslProducts, key), ct);
         return list.IsAccepted(out var products)
             ? GoGetSslResult<IReadOnlyList<CertificateProduct>>.Accept(
                 GoGetSslWireMapper.ToProducts(products, GoGetSslWireMapper.ToCurrency(balance)))
@@ -57,8 +57,8 @@ internal sealed class GoGetSslApiClient : IGoGetSslApi
     public async Task<GoGetSslResult<string>> PlaceOrderAsync(
         GoGetSslOrderForm form, bool renewal, CancellationToken ct)
     {
-        var operation = renewal ? "add renewal order" : "add order";
-        var path = renewal ? "orders/add_ssl_renew_order" : "orders/add_ssl_order";
+        var operation = renewal ? GoGetSslOperations.AddRenewOrder : GoGetSslOperations.AddOrder;
+        var path = renewal ? GoGetSslPaths.AddRenewOrder : GoGetSslPaths.AddOrder;
         var fields = OrderFields(form);
 
         var result = await SendAsync<GoGetSslOrderPlacedWire>(
@@ -73,9 +73,9 @@ internal sealed class GoGetSslApiClient : IGoGetSslApi
         // An invalid order id throws before any login or request is made.
         RequireOrderId(orderId);
         var result = await SendAsync<GoGetSslOrderStatusWire>(
-            key => Get("get order status", GoGetSslPaths.Status(orderId), key), ct);
+            key => Get(GoGetSslOperations.GetOrder, GoGetSslPaths.Status(orderId), key), ct);
         return result.IsAccepted(out var wire)
-            ? GoGetSslResult<GoGetSslOrder>.Accept(GoGetSslWireMapper.ToOrder(wire, "get order status"))
+            ? GoGetSslResult<GoGetSslOrder>.Accept(GoGetSslWireMapper.ToOrder(wire, GoGetSslOperations.GetOrder))
             : GoGetSslResult<GoGetSslOrder>.Fail(result.Refusal);
     }
 
@@ -87,9 +87,9 @@ internal sealed class GoGetSslApiClient : IGoGetSslApi
         var result = await SendAsync<GoGetSslOrderListWire>(
             key => new GoGetSslCall(
                 HttpMethod.Get,
-                "list orders",
-                "orders/ssl/all",
-                [Pair("auth_key", key), Pair("limit", size), Pair("offset", FirstPage)]), ct);
+                GoGetSslOperations.ListOrders,
+                GoGetSslPaths.AllOrders,
+                [Pair(GoGetSslFields.AuthKey, key), Pair(GoGetSslFields.Limit, size), Pair(GoGetSslFields.Offset, FirstPage)]), ct);
         return result.IsAccepted(out var wire)
             ? GoGetSslResult<GoGetSslOrderPage>.Accept(
                 GoGetSslWireMapper.ToOrderPage(wire, _limits.OrderPageSize))
@@ -102,15 +102,15 @@ internal sealed class GoGetSslApiClient : IGoGetSslApi
         RequireOrderId(form.OrderId);
         var fields = new List<KeyValuePair<string, string>>
         {
-            Pair("csr", form.CsrPem),
-            Pair("dcv_method", form.DcvMethod),
+            Pair(GoGetSslFields.Csr, form.CsrPem),
+            Pair(GoGetSslFields.DcvMethod, form.DcvMethod),
         };
         AddValidation(fields, form.ApproverEmail, form.AdditionalNames, form.AdditionalApproverEmails);
 
         var result = await SendAsync<GoGetSslOrderPlacedWire>(
-            key => Post("reissue order", GoGetSslPaths.Reissue(form.OrderId), key, fields), ct);
+            key => Post(GoGetSslOperations.Reissue, GoGetSslPaths.Reissue(form.OrderId), key, fields), ct);
         return result.IsAccepted(out var wire)
-            ? GoGetSslResult<string>.Accept(GoGetSslWireMapper.ToOrderId(wire, "reissue order"))
+            ? GoGetSslResult<string>.Accept(GoGetSslWireMapper.ToOrderId(wire, GoGetSslOperations.Reissue))
             : GoGetSslResult<string>.Fail(result.Refusal);
     }
 
@@ -120,11 +120,11 @@ internal sealed class GoGetSslApiClient : IGoGetSslApi
         RequireOrderId(orderId);
         IReadOnlyList<KeyValuePair<string, string>> fields =
         [
-            Pair("order_id", orderId),
-            Pair("reason", reason),
+            Pair(GoGetSslFields.OrderId, orderId),
+            Pair(GoGetSslFields.Reason, reason),
         ];
         var result = await SendAsync<GoGetSslActionWire>(
-            key => Post("cancel order", "orders/cancel_ssl_order/", key, fields), ct);
+            key => Post(GoGetSslOperations.Cancel, GoGetSslPaths.Cancel, key, fields), ct);
         if (!result.IsAccepted(out var wire))
         {
             return result.Refusal;
@@ -135,7 +135,7 @@ internal sealed class GoGetSslApiClient : IGoGetSslApi
         if (!GoGetSslWireValues.Flag(wire.Success))
         {
             throw new GoGetSslApiException(
-                GoGetSslApiFailureKind.Unexpected, "cancel order", "the answer does not confirm the request");
+                GoGetSslApiFailureKind.Unexpected, GoGetSslOperations.Cancel, "the answer does not confirm the request");
         }
 
         return null;
@@ -144,7 +144,7 @@ internal sealed class GoGetSslApiClient : IGoGetSslApi
     public async Task<GoGetSslFailure?> TestAsync(CancellationToken ct)
     {
         var result = await SendAsync<GoGetSslBalanceWire>(
-            key => Get("read balance", "account/balance", key), ct);
+            key => Get(GoGetSslOperations.ReadBalance, GoGetSslPaths.Balance, key), ct);
         // This makes the same balance read as ListProductsAsync, so it exercises the login and the
         // one-time retry as well.
         return result.Failure;
@@ -154,12 +154,12 @@ internal sealed class GoGetSslApiClient : IGoGetSslApi
 
     private static GoGetSslCall Get(
         string operation, string path, string key)
-        => new(HttpMethod.Get, operation, path, [Pair("auth_key", key)]);
+        => new(HttpMethod.Get, operation, path, [Pair(GoGetSslFields.AuthKey, key)]);
 
     private static GoGetSslCall Post(
         string operation, string path, string key,
         IReadOnlyList<KeyValuePair<string, string>> fields)
-        => new(HttpMethod.Post, operation, path, [Pair("auth_key", key)], fields);
+        => new(HttpMethod.Post, operation, path, [Pair(GoGetSslFields.AuthKey, key)], fields);
 
     private static void RequireOrderId(string orderId)
     {
@@ -173,41 +173,41 @@ internal sealed class GoGetSslApiClient : IGoGetSslApi
     {
         var fields = new List<KeyValuePair<string, string>>
         {
-            Pair("product_id", form.ProductId),
-            Pair("period", form.PeriodMonths.ToString(CultureInfo.InvariantCulture)),
-            Pair("csr", form.CsrPem),
-            Pair("server_count", "1"),
-            Pair("dcv_method", form.DcvMethod),
+            Pair(GoGetSslFields.ProductId, form.ProductId),
+            Pair(GoGetSslFields.Period, form.PeriodMonths.ToString(CultureInfo.InvariantCulture)),
+            Pair(GoGetSslFields.Csr, form.CsrPem),
+            Pair(GoGetSslFields.ServerCount, GoGetSslFields.OneServer),
+            Pair(GoGetSslFields.DcvMethod, form.DcvMethod),
         };
         AddValidation(fields, form.ApproverEmail, form.AdditionalNames, form.AdditionalApproverEmails);
         // The admin and tech contacts are filled from the same contact and organization.
-        AddContact(fields, "admin_", form.Contact, form.Organization);
-        AddContact(fields, "tech_", form.Contact, form.Organization);
+        AddContact(fields, GoGetSslFields.AdminPrefix, form.Contact, form.Organization);
+        AddContact(fields, GoGetSslFields.TechPrefix, form.Contact, form.Organization);
 
         // Organization-validated certificates carry the organization on their
         // own fields.
         var organization = form.Organization;
         if (organization is not null)
         {
-            fields.Add(Pair("org_name", organization.OrganizationName));
-            fields.Add(Pair("org_addressline1", organization.AddressLine));
-            fields.Add(Pair("org_city", organization.City));
-            fields.Add(Pair("org_country", organization.CountryCode));
-            fields.Add(Pair("org_phone", organization.Phone));
+            fields.Add(Pair(GoGetSslFields.OrgName, organization.OrganizationName));
+            fields.Add(Pair(GoGetSslFields.OrgAddressLine, organization.AddressLine));
+            fields.Add(Pair(GoGetSslFields.OrgCity, organization.City));
+            fields.Add(Pair(GoGetSslFields.OrgCountry, organization.CountryCode));
+            fields.Add(Pair(GoGetSslFields.OrgPhone, organization.Phone));
             if (organization.PostalCode is { } postalCode)
             {
-                fields.Add(Pair("org_postalcode", postalCode));
+                fields.Add(Pair(GoGetSslFields.OrgPostalCode, postalCode));
             }
 
             // A blank division is left out, and a non-blank one is sent trimmed.
             if (!string.IsNullOrWhiteSpace(organization.OrganizationDivision))
             {
-                fields.Add(Pair("org_division", organization.OrganizationDivision.Trim()));
+                fields.Add(Pair(GoGetSslFields.OrgDivision, organization.OrganizationDivision.Trim()));
             }
 
             if (organization.Region is { } region)
             {
-                fields.Add(Pair("org_region", region));
+                fields.Add(Pair(GoGetSslFields.OrgRegion, region));
             }
         }
 
@@ -234,17 +234,17 @@ internal sealed class GoGetSslApiClient : IGoGetSslApi
 
         if (approverEmail is { } approver)
         {
-            fields.Add(Pair("approver_email", approver));
+            fields.Add(Pair(GoGetSslFields.ApproverEmail, approver));
         }
 
         if (additionalNames.Count > 0)
         {
-            fields.Add(Pair("dns_names", string.Join(",", additionalNames)));
+            fields.Add(Pair(GoGetSslFields.DnsNames, string.Join(GoGetSslFields.NameSeparator, additionalNames)));
         }
 
         if (additionalApprovers.Count > 0)
         {
-            fields.Add(Pair("approver_emails", string.Join(",", additionalApprovers)));
+            fields.Add(Pair(GoGetSslFields.ApproverEmails, string.Join(GoGetSslFields.NameSeparator, additionalApprovers)));
         }
     }
 
@@ -258,19 +258,19 @@ internal sealed class GoGetSslApiClient : IGoGetSslApi
             ? null
             : GoGetSslContactNames.TryFrom(organization);
 
-        fields.Add(Pair(prefix + "firstname", organizationNames?.FirstName ?? contact.FirstName));
-        fields.Add(Pair(prefix + "lastname", organizationNames?.LastName ?? contact.LastName));
-        fields.Add(Pair(prefix + "phone", contact.Phone));
-        fields.Add(Pair(prefix + "title", contact.Title));
-        fields.Add(Pair(prefix + "email", contact.Email));
-        fields.Add(Pair(prefix + "city", contact.City));
-        fields.Add(Pair(prefix + "country", contact.CountryCode));
+        fields.Add(Pair(prefix + GoGetSslFields.FirstName, organizationNames?.FirstName ?? contact.FirstName));
+        fields.Add(Pair(prefix + GoGetSslFields.LastName, organizationNames?.LastName ?? contact.LastName));
+        fields.Add(Pair(prefix + GoGetSslFields.Phone, contact.Phone));
+        fields.Add(Pair(prefix + GoGetSslFields.Title, contact.Title));
+        fields.Add(Pair(prefix + GoGetSslFields.Email, contact.Email));
+        fields.Add(Pair(prefix + GoGetSslFields.City, contact.City));
+        fields.Add(Pair(prefix + GoGetSslFields.Country, contact.CountryCode));
         if (organization is not null)
         {
             // Organization name and address are only sent when an organization is given.
             // Contact-only orders omit them.
-            fields.Add(Pair(prefix + "organization", organization.OrganizationName));
-            fields.Add(Pair(prefix + "addressline1", organization.AddressLine));
+            fields.Add(Pair(prefix + GoGetSslFields.Organization, organization.OrganizationName));
+            fields.Add(Pair(prefix + GoGetSslFields.AddressLine, organization.AddressLine));
         }
     }
 
@@ -321,7 +321,7 @@ internal sealed class GoGetSslApiClient : IGoGetSslApi
     private async Task<GoGetSslResult<string>> LoginAsync(CancellationToken ct)
     {
         var call = new GoGetSslCall(
-            HttpMethod.Post, "login", "auth", Array.Empty<KeyValuePair<string, string>>(),
+            HttpMethod.Post, GoGetSslOperations.Login, GoGetSslPaths.Auth, Array.Empty<KeyValuePair<string, string>>(),
             _endpoint.LoginForm());
         // The login call carries no auth_key pair, since it is the call that obtains the key.
         var result = await _sender.SendAsync<GoGetSslAuthWire>(call, ct);
@@ -336,7 +336,7 @@ internal sealed class GoGetSslApiClient : IGoGetSslApi
         if (string.IsNullOrWhiteSpace(wire.Key) || wire.Key.Any(char.IsControl))
         {
             throw new GoGetSslApiException(
-                GoGetSslApiFailureKind.Unexpected, "login", "the answer holds no auth key");
+                GoGetSslApiFailureKind.Unexpected, GoGetSslOperations.Login, "the answer holds no auth key");
         }
 
         // The key is stored before it is returned, so later calls on this credential skip the

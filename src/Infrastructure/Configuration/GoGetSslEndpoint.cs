@@ -1,6 +1,7 @@
 using System.Security.Cryptography;
 using System.Text;
 using Hostpanel.Sdk.Plugins.Provisioning;
+using Renrelia.Hostpanel.Plugins.GoGetSsl.Domain;
 
 namespace Renrelia.Hostpanel.Plugins.GoGetSsl.Infrastructure.Configuration;
 
@@ -18,8 +19,8 @@ internal sealed class GoGetSslEndpoint
     /// <summary>The single host GoGetSSL accepts credentials for.</summary>
     private static readonly Uri ApiAddress = new UriBuilder(
             Uri.UriSchemeHttps,
-            "my.gogetssl.com",
-            443)
+            GoGetSslConnectionDefaults.Host,
+            GoGetSslConnectionDefaults.Port)
         .Uri;
 
     /// <summary>
@@ -78,11 +79,11 @@ internal sealed class GoGetSslEndpoint
         // credentials are only ever paired with the one API address.
         var accepted = string.Equals(
             server.Hostname?.Trim(),
-            "my.gogetssl.com",
+            GoGetSslConnectionDefaults.Host,
             StringComparison.OrdinalIgnoreCase);
 
         // An unset port counts as the default; any explicit port other than 443 is refused.
-        var defaultPort = !server.Port.HasValue || server.Port.Value == 443;
+        var defaultPort = !server.Port.HasValue || server.Port.Value == GoGetSslConnectionDefaults.Port;
 
         return accepted && defaultPort
             ? new GoGetSslEndpoint(server.Username.Trim(), server.Password)
@@ -106,7 +107,7 @@ internal sealed class GoGetSslEndpoint
 
         var builder = new UriBuilder(BaseAddress)
         {
-            Path = "/api/" + path,
+            Path = GoGetSslConnectionDefaults.BasePath + path,
             Query = rendered
         };
 
@@ -121,8 +122,8 @@ internal sealed class GoGetSslEndpoint
     {
         return
         [
-            new KeyValuePair<string, string>("user", _user),
-            new KeyValuePair<string, string>("pass", _password)
+            new KeyValuePair<string, string>(GoGetSslFields.User, _user),
+            new KeyValuePair<string, string>(GoGetSslFields.Pass, _password)
         ];
     }
 
