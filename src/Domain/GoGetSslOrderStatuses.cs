@@ -1,6 +1,6 @@
 using Renrelia.Hostpanel.Plugins.GoGetSsl.Domain.Enums;
 using Renrelia.Hostpanel.Plugins.GoGetSsl.Domain.Exceptions;
-using Certificates = Hostpanel.Sdk.Plugins.Enums;
+using Hostpanel.Sdk.Plugins.Enums;
 
 namespace Renrelia.Hostpanel.Plugins.GoGetSsl.Domain;
 
@@ -27,9 +27,9 @@ public static class GoGetSslOrderStatuses
 
     /// <summary>
     /// Submitted and awaiting issue; read as
-    /// <see cref="Certificates.CertificateStatus.Pending"/>.
+    /// <see cref="CertificateStatus.Pending"/>.
     /// </summary>
-    public const string Waiting = "pending";
+    public const string Pending = "pending";
     /// <summary>
     /// Read as Pending. Words are matched exactly and case-sensitively, so any other spelling or
     /// casing throws rather than mapping.
@@ -69,17 +69,17 @@ public static class GoGetSslOrderStatuses
     /// <returns>
     /// The status.
     /// </returns>
-    public static Certificates.CertificateStatus ToStatus(string word, bool hasCertificate) => word switch
+    public static CertificateStatus ToStatus(string word, bool hasCertificate) => word switch
     {
         // active without the files is awaiting issuance, which is the only
         // way the two read as different.
-        Active => hasCertificate ? Certificates.CertificateStatus.Issued : Certificates.CertificateStatus.Pending,
-        Processing or Reissue => Certificates.CertificateStatus.Reissuing,
-        Unpaid or Incomplete or Waiting or NewOrder or NeedAction => Certificates.CertificateStatus.Pending,
-        Rejected => Certificates.CertificateStatus.Rejected,
-        Cancelled => Certificates.CertificateStatus.Cancelled,
-        Expired => Certificates.CertificateStatus.Expired,
-        Revoked => Certificates.CertificateStatus.Revoked,
+        Active => hasCertificate ? CertificateStatus.Issued : CertificateStatus.Pending,
+        Processing or Reissue => CertificateStatus.Reissuing,
+        Unpaid or Incomplete or Pending or NewOrder or NeedAction => CertificateStatus.Pending,
+        Rejected => CertificateStatus.Rejected,
+        Cancelled => CertificateStatus.Cancelled,
+        Expired => CertificateStatus.Expired,
+        Revoked => CertificateStatus.Revoked,
         _ => throw new GoGetSslApiException(
             GoGetSslApiFailureKind.Unexpected,
             "the order has a status the plugin does not know"),

@@ -45,9 +45,9 @@ internal static class GoGetSslWireMapper
         var taken = new HashSet<string>(StringComparer.Ordinal);
 
         // A catalogue with no products member maps to an empty list.
-        foreach (var sdkProduct in wire.Products ?? [])
+        foreach (var product in wire.Products ?? [])
         {
-            var mapped = ToProduct(sdkProduct, currency);
+            var mapped = ToProduct(product, currency);
             // The id is claimed only after the entry maps, so a first copy that is dropped does
             // not block a later, valid copy with the same id. Ids are compared case-sensitively.
             if (mapped is not null && taken.Add(mapped.Id))
